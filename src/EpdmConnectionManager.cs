@@ -167,7 +167,7 @@ namespace epdmconnector
 						// of the stale object.
 						if (fileId != file.ID)
 						{
-							_logger.Warn($"EPDM: There is a file with a different ID {realFile.ID} instead of {file.ID}. Switching to new ID.");
+							_logger.Warn($"EPDM: There is a file with a different ID {realFile?.ID} instead of {file.ID}. Switching to new ID.");
 							ret = realFile;
 						}
 					}
@@ -1703,7 +1703,7 @@ namespace epdmconnector
 
 			// The temp folder name ends with a separator so that entry names and export targets
 			// can be appended to it directly.
-			string tempFolderPath = $"{Path.GetTempPath()}{System.Guid.NewGuid().ToString()}\\";
+			string tempFolderPath = $"{Path.GetTempPath()}{System.Guid.NewGuid().ToString()}{Path.DirectorySeparatorChar}";
 			if (Directory.Exists(tempFolderPath))
 			{
 				Directory.Delete(tempFolderPath, true);
