@@ -2965,10 +2965,11 @@ namespace epdmconnector
 
 							switch (result)
 							{
-								// No stops the prompting and skips this conflict and all later
-								// ones, and Cancel aborts the add. Yes leaves the flags unchanged,
-								// so the item is skipped and the next conflict asks again;
-								// yesToAll is never set.
+								// Yes proceeds with this conflict and all later ones, No stops the
+								// prompting and skips them, and Cancel aborts the add.
+								case SW.Common.UserChoice.Yes:
+									yesToAll = true;
+									break;
 								case SW.Common.UserChoice.No:
 									noToAll = true;
 									break;

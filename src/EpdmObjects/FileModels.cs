@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using SW.Common.Bom;
+using SW.Common.FileReferences;
 
 namespace epdmconnector.EpdmObjects
 {
@@ -84,6 +85,7 @@ namespace epdmconnector.EpdmObjects
 
 		public override string DefaultFileNameFromEda => EdaBomHeader?.PlmName;
 
-		public BomDiffBase BomDiff => new BomDiffBase(PdmReferences, CadReferences);
+		// Lines with no vault file behind them are never written, so on the vault's side they are left out.
+		public BomDiffBase BomDiff => new BomDiffBase(new FileReferenceList { References = PdmReferences.References.FindAll(r => r.fileModel != null) }, CadReferences);
 	}
 }
