@@ -102,6 +102,7 @@ namespace epdmconnector.Tests
 			var old = Add(v);
 			var folder = old.Parent;
 			EdmStandIn.DeleteByOtherUser(v.Name, old.FileId);
+			Assert.Null(v.Pdm.GetObject(FileType, old.FileId));
 			folder.FileModels.Clear();
 			var now = v.AddModel<FileModel>(folder, "a.txt");
 			v.Pdm.AddItemsToFolder(folder);
@@ -316,6 +317,18 @@ namespace epdmconnector.Tests
 			Assert.Contains("Would show folder " + model.Parent.LocalPath + ".", text);
 			Assert.Contains("with file a.txt selected", text);
 			Assert.Contains("search window of vault " + v.Name, text);
+		}
+
+		[Fact]
+		public void AddConflictAnsweredYesProceeds()
+		{
+			using var v = new TempVault(true);
+			var first = ConnectionTests.Add(v);
+			var target = new FolderModel(v.Pdm, "Default") { SetEdmFolder = first.Parent.GetEdmFolder };
+			var second = v.AddModel<FileModel>(target, "a.txt");
+			Console.SetIn(new StringReader("y\n"));
+			v.Pdm.AddItemsToFolder(target);
+			Assert.Equal(first.FileId, second.FileId);
 		}
 
 		[Fact]
