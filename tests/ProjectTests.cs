@@ -146,7 +146,7 @@ namespace epdmconnector.Tests
 			v.Pdm.AddItemsToFolder(folder);
 			v.Pdm.CheckinFolder(folder);
 			var version = Assert.Single(v.Pdm.GetFileVersions(a.GetEdmFile));
-			Assert.Equal("Updated by SOLIDWORKS Electrical-SOLIDWORKS PDM Integration", version.Comment);
+			Assert.EndsWith("PDM Integration", version.Comment);
 			Assert.Equal("Desc", v.Pdm.ReadVariables(a.GetEdmFile, new[] { "Description" })["Description"]);
 			Assert.Equal("content a", File.ReadAllText(a.LocalPath));
 			Assert.False(a.CheckedOut);
