@@ -159,8 +159,8 @@ namespace epdmconnector
 
 						var file = (IEdmFile5) ret;
 						var folder = GetFirstFolder(file);
-						var localPath = file.GetLocalPath(folder.ID);
-						var realFile = GetFileFromPath(localPath);
+						var localPath = folder == null ? null : file.GetLocalPath(folder.ID);
+						var realFile = localPath == null ? null : GetFileFromPath(localPath);
 						var fileId = realFile?.ID;
 						// When the stored file is marked deleted but its local path now resolves
 						// to a file with a different ID, the file at that path is returned instead
@@ -1721,6 +1721,7 @@ namespace epdmconnector
 			Array books = projBookManger.getEwProjectBookArray(out error);
 			if (books == null)
 			{
+				Directory.Delete(tempFolderPath, true);
 				return;
 			}
 
@@ -1728,6 +1729,7 @@ namespace epdmconnector
 			var book = (EwAPI.IEwProjectBookX)books.GetValue(0);
 			if (book == null)
 			{
+				Directory.Delete(tempFolderPath, true);
 				return;
 			}
 
@@ -1737,7 +1739,7 @@ namespace epdmconnector
 
 
 
-			Dictionary<string, List<int>> reportnameswithIds = new Dictionary<string, List<int>>();
+			Dictionary<string, List<int>> reportnameswithIds = new Dictionary<string, List<int>>(StringComparer.OrdinalIgnoreCase);
 			for (int j = 0; j < projReportsCount; j++)
 			{
 				EwProjectReportX eprojreport = projReportManager.at(j, out error);
@@ -1787,6 +1789,7 @@ namespace epdmconnector
 			var projectFileConfigManager = design.SweImplementation.SweProject.getEwProjectFileConfigurationManager(out error);
 			if (projectFileConfigManager == null)
 			{
+				Directory.Delete(tempFolderPath, true);
 				return;
 			}
 
@@ -1834,6 +1837,7 @@ namespace epdmconnector
 			error = exportReport.doXMLExport();
 			if (error != EwErrorCode.EW_NO_ERROR)
 			{
+				Directory.Delete(tempFolderPath, true);
 				return;
 			}
 
@@ -1895,10 +1899,10 @@ namespace epdmconnector
 			foreach (string table in BOMTables)
 			{
 				var outPutData = GetDataFromXML(table);
-				// An empty table stops the whole loop, so no tables after it are written either.
+				// An empty table is skipped, and the tables after it are still written.
 				if (outPutData == null || outPutData.Rows.Count == 0 || outPutData.Columns.Count == 0)
 				{
-					return;
+					continue;
 				}
 				_logger.Debug($"LinkExcelBomTableProject: Adding Reports Data to PDM");
 				var utility = (IEdmBomMgr3)vault.CreateUtility(EdmUtility.EdmUtil_BomMgr);

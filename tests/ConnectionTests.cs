@@ -108,6 +108,17 @@ namespace epdmconnector.Tests
 			v.Pdm.AddItemsToFolder(folder);
 			Assert.NotEqual(old.FileId, now.FileId);
 			Assert.Equal(now.FileId, v.Pdm.GetObject(FileType, old.FileId).ID);
+			// A file with no parent folder counts as deleted and has no path to look at.
+			Assert.Null(new FolderlessFiles(v.Name).GetObject(FileType, now.FileId));
+		}
+
+		private sealed class FolderlessFiles : EpdmConnectionManager
+		{
+			public FolderlessFiles(string vaultName) : base(vaultName)
+			{
+			}
+
+			public override IEdmFolder5 GetFirstFolder(IEdmFile5 edmFile) => null;
 		}
 
 		[Fact]

@@ -286,7 +286,7 @@ namespace epdmconnector.Tests
 			File.Delete(prj.EdaFile.FilePath);
 			using (var zip = ZipFile.Open(prj.EdaFile.FilePath, ZipArchiveMode.Create))
 			{
-				Array.ForEach(new[] { "Parts.rpt", "Cables.rpt", "Other.rpt" }, n => zip.CreateEntry(n));
+				Array.ForEach(new[] { "Parts.rpt", "CABLES.RPT", "Other.rpt" }, n => zip.CreateEntry(n));
 			}
 			v.Pdm.AddItemsToFolder(folder);
 			v.Pdm.CheckinFolder(folder);
@@ -302,6 +302,13 @@ namespace epdmconnector.Tests
 			var tables = Tables(v, prj);
 			Assert.Equal(new[] { "Cables", "Parts" }, tables.Select(t => t.Name).OrderBy(n => n));
 			Assert.Equal(new[] { "Mark:7|Qty:11|Description:7", "K1|2|Relay/ coil" }, Rows(tables.Single(t => t.Name == "Parts")));
+			// An empty report table is skipped, and the tables after it are still stored.
+			var empty = Path.Combine(v.Work, "Empty.xml");
+			var more = Path.Combine(v.Work, "More.xml");
+			File.WriteAllText(empty, "<Report />");
+			File.WriteAllText(more, "<Report><Row><X>x</X></Row></Report>");
+			v.Pdm.LinkExcelBomTableProject(prj, new List<string> { empty, more });
+			Assert.Contains("More", Tables(v, prj).Select(t => t.Name));
 		}
 	}
 }
