@@ -1275,8 +1275,7 @@ namespace epdmconnector
 				var val = key.Split(':')[1];
 				if (!_vaultVariables.ContainsKey(val))
 				{
-					var fileId = 0;
-					_vaultVariables.Add(val, fileId);
+					_vaultVariables.Add(val, 0);
 				}
 			}
 		}
@@ -1397,7 +1396,7 @@ namespace epdmconnector
 			IEdmPos5 pPosSubFolder;
 			pPosSubFolder = tempFolderModel.GetFirstSubFolderPosition();
 
-			var isEmpty = pPos.IsNull && pPosSubFolder.IsNull ? true : false;
+			var isEmpty = pPos.IsNull && pPosSubFolder.IsNull;
 			if (isEmpty)
 			{
 				_logger.Debug("Folder is empty");
@@ -1554,7 +1553,6 @@ namespace epdmconnector
 		public virtual void ReadPDMFileReferences(SW.Common.FileReferences.FileReferenceList fileReferenceList, IEdmFile5 edmFile, string fileConfig = "")
 		{
 			_logger.Debug($"ReadPDMFileReferences: fileId {edmFile.ID}");
-			var f7 = (IEdmFile7) edmFile;
 
 			var referenceEnumerator = edmFile as IEdmEnumeratorCustomReference7;
 			if (referenceEnumerator == null)
@@ -2179,9 +2177,7 @@ namespace epdmconnector
 					// single line; for example, "A\nB" becomes "A/ B".
 					if (value.Contains('\n'))
 					{
-						string lineToBeRemoved = "\n";
-
-						value = value.Replace(lineToBeRemoved, "/ ");
+						value = value.Replace("\n", "/ ");
 					}
 
 					swBom.GetCell(index, count).Text = value;
@@ -2364,7 +2360,6 @@ namespace epdmconnector
 		public virtual void UpdateFileReferences(IEdmFile5 rootFile, SW.Common.FileReferences.FileReferenceDiffList diffList)
 		{
 			_logger.Debug($"{nameof(UpdateFileReferences)}: fileId {rootFile.ID}, number of lines {diffList.DiffList.Count}");
-			var f7 = (IEdmFile7) rootFile;
 
 			var referenceEnumerator = (IEdmEnumeratorCustomReference7)rootFile;
 			foreach (var line in diffList.DiffList)
